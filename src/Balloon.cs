@@ -323,14 +323,14 @@ public class Balloon : HittableBehaviour
 	public override void Hit(HittableBehaviour.HitType type)
 	{
 		var player = GetComponentInParent<Player>() != null;
-		if(player && type == HittableBehaviour.HitType.LASER)
+		if(player && type == HittableBehaviour.HitType.PLAYER_LASER)
 			return;
 		if(!player && type == HittableBehaviour.HitType.TANK_PROJECTILE)
 			return;
 		if(player && type == HittableBehaviour.HitType.TANK_PROJECTILE && GetComponentInParent<Player>().powerState == Player.PowerState.LONG)
 			return;
 		TakeDamage();
-		if(type == HittableBehaviour.HitType.ENEMY_LASER || type == HittableBehaviour.HitType.LASER)
+		if(type == HittableBehaviour.HitType.ENEMY_LASER || type == HittableBehaviour.HitType.PLAYER_LASER)
 		{
 			TakeDamage();
 			TakeDamage();

@@ -74,7 +74,7 @@ public class Building : HittableBehaviour {
 		if(hitBlock)
 			return;
 		lastHitTime = Time.time;
-		if(hitType == HittableBehaviour.HitType.LASER || hitType == HittableBehaviour.HitType.ENEMY_LASER)
+		if(hitType == HittableBehaviour.HitType.PLAYER_LASER || hitType == HittableBehaviour.HitType.ENEMY_LASER)
 		{
 			var replacement = ShowReplacement();
 			ApplyDestroyForceToReplacement(replacement, 20);

@@ -187,7 +187,7 @@ public class Compressor : MonoBehaviour
 				var hittable = hit.collider.GetComponentInParent<HittableBehaviour>();
 				if(hittable != null)
 				{
-					hittable.Hit(player ? HittableBehaviour.HitType.LASER : HittableBehaviour.HitType.ENEMY_LASER);
+					hittable.Hit(player ? HittableBehaviour.HitType.PLAYER_LASER : HittableBehaviour.HitType.ENEMY_LASER);
 				}
 			}
 		}
