@@ -41,7 +41,7 @@ public class Spawner : MonoBehaviour {
             // A spawner waits until the player's power state reaches minPowerState.
             if(s.minPowerState > (int)Player.get.powerState) continue;
 
-            if(s.spawned.Count > s.maxSpawned) continue;
+            if(s.spawned.Count >= s.maxSpawned) continue;
 
             // The curve gives spawns per second; the 0.01 floor keeps 1/intervals finite, so at
             // most one spawn per 100 s.
