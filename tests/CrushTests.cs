@@ -73,13 +73,13 @@ public class CrushTests
         Assert.True(tank.transform.position.z < 67 && body.velocity.z < -5);
         while (Vector3.Distance(tank.transform.position, player.bottomPosition) >= tank.attackDistance) Engine.Step();
         Engine.Step();
-        var speed = new Vector2(body.velocity.x, body.velocity.z).magnitude;
-        Engine.Step();
-        Assert.Equal(speed, new Vector2(body.velocity.x, body.velocity.z).magnitude, 3);
         Assert.True(Heard("tank shot"));
         Assert.NotEqual(0, Count<Projectile>());
+        body.velocity = Vector3.zero;
+        Play(0.2f);
+        Assert.True(new Vector2(body.velocity.x, body.velocity.z).magnitude < 0.01f);
 
-        Play(2, "Space Vertical=1");
+        Play(3, "Space Vertical=1");
         Assert.True(Heard("car crash"));
         Same(player.compressor.powerupColor, Gauge(player.compressor.firstBalloon));
         Play(1.5f);

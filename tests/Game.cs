@@ -76,9 +76,10 @@ static class Game
         return g;
     }
 
-    /// <summary>Clears the built city of what stands on it, for a free line of fire.</summary>
+    /// <summary>Clears the built city of what stands on it and of its people, for a free line of fire.</summary>
     public static void ClearCity()
     {
+        foreach (var h in UnityEngine.Object.FindObjectsOfType<Human>()) UnityEngine.Object.Destroy(h.gameObject);
         foreach (var b in UnityEngine.Object.FindObjectsOfType<Building>()) UnityEngine.Object.Destroy(b.gameObject);
         foreach (var t in UnityEngine.Object.FindObjectsOfType<Tree>()) UnityEngine.Object.Destroy(t.gameObject);
     }

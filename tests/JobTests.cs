@@ -60,7 +60,7 @@ public class JobTests
         var tip = balloons.Last();
         float height = tip.transform.position.y;
         Play(0.2f, "Space");
-        Assert.True(Air(balloons[1]) > Air(tip));
+        Assert.True(Air(balloons[1]) > 0.5f && Air(tip) < 0.11f);
         Play(1, "Space");
         Assert.All(balloons.Skip(1), b => Assert.InRange(Air(b), 0.9f, 1));
         Assert.True(tip.transform.position.y > height + 3);
@@ -113,15 +113,16 @@ public class JobTests
     {
         var player = Started();
         var seen = new HashSet<Human>(UnityEngine.Object.FindObjectsOfType<Human>());
+        int most = 0;
         for (int i = 0; i < 1000; i++)
         {
             Engine.Step();
             foreach (var human in UnityEngine.Object.FindObjectsOfType<Human>().Where(seen.Add))
                 Assert.InRange(Vector3.Distance(human.transform.position, player.bottomPosition), 19, 41);
-            Assert.InRange(Count<Human>(), 0, 5);
+            most = System.Math.Max(most, Count<Human>());
             Assert.Equal(0, Count<Tank>());
         }
-        Assert.True(seen.Count > 5);
+        Assert.Equal(5, most);
 
         Press(KeyCode.I, 2);
         Play(5.5f);

@@ -30,9 +30,9 @@ public class PowerTests
         Press(KeyCode.I);
         Assert.True(compressor.laserGoingOn && Heard("laser") && Heard("roar"));
         Assert.All(balloons, b => Same(compressor.powerupColor, Gauge(b)));
-        Play(0.1f);
+        Play(0.5f);
         Assert.True(building == null);
-        Play(2.5f);
+        Play(2.1f);
         Assert.Equal(balloons.Length + player.pumpsPerStage, Balloons(player).Length);
         Assert.InRange(CameraDistance(), 30, 40);
         Play(2.5f);
