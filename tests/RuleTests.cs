@@ -37,7 +37,7 @@ public class RuleTests
         Assert.Same(next, added.nextBalloons.Single());
         Assert.Same(first.GetComponent<Rigidbody>(), added.GetComponent<Joint>().connectedBody);
         Assert.Same(added.GetComponent<Rigidbody>(), next.GetComponent<Joint>().connectedBody);
-        Assert.Equal(next.nextBalloons[0].GetComponent<ConfigurableJoint>().connectedAnchor, next.GetComponent<ConfigurableJoint>().connectedAnchor);
+        Assert.Equal(compressor.lastBalloon.GetComponent<ConfigurableJoint>().connectedAnchor, next.GetComponent<ConfigurableJoint>().connectedAnchor);
         Assert.Equal(new[] { 0, 1, 2 }, new[] { first.depth, added.depth, next.depth });
         Assert.Equal(count, compressor.lastBalloon.depth);
         Assert.Equal(pumps + 1, compressor.pumpsCount);

@@ -70,11 +70,7 @@ namespace UnityEngine
 
         static bool Runs(MonoBehaviour b) => !b.Dead && b.enabled && b.gameObject.activeInHierarchy && b.gameObject.inScene;
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator body)
-        {
-            Resume(new Routine { owner = owner, body = body });
-            return new Coroutine();
-        }
+        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body) => Resume(new Routine { owner = owner, body = body });
 
         /// <summary>Runs a coroutine to its next yield; it ends with its owner.</summary>
         static void Resume(Routine r)
@@ -220,7 +216,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
     }
 }

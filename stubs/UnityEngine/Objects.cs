@@ -139,7 +139,7 @@ namespace UnityEngine
             if (enabled) Send("OnEnable");
         }
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
     }
 
@@ -202,12 +202,10 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
-    public abstract class YieldInstruction { }
-    public sealed class Coroutine : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed class WaitForFixedUpdate { }
 }

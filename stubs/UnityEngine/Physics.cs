@@ -73,7 +73,6 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Collider collider { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -219,7 +218,7 @@ namespace UnityEngine
                 if (near > 0 && near <= far && near <= maxDistance && near < best)
                 {
                     best = near;
-                    hitInfo = new RaycastHit { collider = c, point = p - d * c.worldRadius, distance = near };
+                    hitInfo = new RaycastHit { collider = c, point = p - d * c.worldRadius };
                 }
             }
             return hitInfo.collider != null;
