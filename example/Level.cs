@@ -87,8 +87,7 @@ public static class Level
         for (int i = 0; i < 3; i++)
             Make("Crate", intro.transform, new Vector3(i * 2 - 2, 3, 4)).AddComponent<Rigidbody>().isKinematic = true;
         var city = Root("City", Vector3.zero);
-        city.AddComponent<CitySpawner>();
-        var spawnerOfCity = city.GetComponent<CitySpawner>();
+        var spawnerOfCity = city.AddComponent<CitySpawner>();
         spawnerOfCity.generateAround = cameraObject.transform;
         spawnerOfCity.segmentSize = 10;
         spawnerOfCity.visibleSegments = 5;
@@ -135,7 +134,7 @@ public static class Level
         var player = playerObject.AddComponent<Player>();
         player.enemy = rival;
         player.maxPointsPerPowerState = new List<int> { 5, 8, 12 };
-        var source = playerObject.AddComponent<AudioSource>();
+        playerObject.AddComponent<AudioSource>();
         player.inflate = new AudioClip("inflate", 0.5f);
         player.deflate = new AudioClip("deflate", 0.5f);
         cameraController.follow = new List<Transform> { playerObject.GetComponent<Compressor>().firstBalloon.transform };
