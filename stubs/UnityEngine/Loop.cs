@@ -54,7 +54,7 @@ namespace UnityEngine
         {
             step++;
             Time.time = step * StepSeconds;
-            var behaviours = scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+            var behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (var b in behaviours.Where(b => !b.started && Runs(b))) { b.started = true; b.Send("Start"); }
             foreach (var b in behaviours.Where(b => b.started)) if (Runs(b)) b.Send("FixedUpdate");
             foreach (var r in routines.ToList()) if (r.afterFixedStep) Resume(r);

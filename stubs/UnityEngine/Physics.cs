@@ -81,12 +81,9 @@ namespace UnityEngine
         const int JointIterations = 8;
         static HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
 
-        static IEnumerable<T> Active<T>() where T : Component =>
-            Engine.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().Where(c => c != null);
-
         internal static void Step()
         {
-            var bodies = Active<Rigidbody>().ToList();
+            var bodies = Object.FindObjectsOfType<Rigidbody>();
             foreach (var b in bodies)
             {
                 var pending = b.pending;
@@ -96,7 +93,7 @@ namespace UnityEngine
                 b.transform.position += b.velocity * Engine.StepSeconds;
                 Floor(b);
             }
-            var joints = Active<Joint>().Where(j => j.connectedBody != null && j.GetComponent<Rigidbody>() != null).ToList();
+            var joints = Object.FindObjectsOfType<Joint>().Where(j => j.connectedBody != null && j.GetComponent<Rigidbody>() != null).ToList();
             for (int i = 0; i < JointIterations && joints.Count > 0; i++)
             {
                 foreach (var j in joints) Pull(j);
@@ -131,21 +128,20 @@ namespace UnityEngine
         /// <summary>Sends Enter messages for pairs that begin to overlap, and OnTriggerExit when a trigger pair parts.</summary>
         static void Contacts(List<Joint> joints)
         {
-            var colliders = Active<SphereCollider>().Where(c => c.enabled)
+            var colliders = Object.FindObjectsOfType<SphereCollider>().Where(c => c.enabled)
                 .Select(c => (c, body: c.attachedRigidbody, at: c.worldCenter, r: c.worldRadius)).ToList();
             var joined = new HashSet<(Rigidbody, Rigidbody)>(joints.Select(j => (j.GetComponent<Rigidbody>(), j.connectedBody)));
-            var withBody = colliders.Where(c => c.body != null).ToList();
             var now = new Dictionary<(SphereCollider, SphereCollider), (int, int)>();
-            for (int i = 0; i < withBody.Count; i++)
+            for (int i = 0; i < colliders.Count; i++)
             {
-                var a = withBody[i];
+                var a = colliders[i];
+                if (a.body == null) continue;
                 for (int k = 0; k < colliders.Count; k++)
                 {
                     var b = colliders[k];
-                    int bi = withBody.IndexOf(b);
-                    if (bi >= 0 && bi <= i || a.body == b.body || joined.Contains((a.body, b.body)) || joined.Contains((b.body, a.body)))
+                    if (b.body != null && k <= i || a.body == b.body || joined.Contains((a.body, b.body)) || joined.Contains((b.body, a.body)))
                         continue;
-                    if (Vector3.Distance(a.at, b.at) < a.r + b.r) now[(a.c, b.c)] = (colliders.IndexOf(a), k);
+                    if (Vector3.Distance(a.at, b.at) < a.r + b.r) now[(a.c, b.c)] = (i, k);
                 }
             }
             var entered = now.Where(p => !touching.Contains(p.Key) && !touching.Contains((p.Key.Item2, p.Key.Item1))).ToList();
@@ -199,7 +195,7 @@ namespace UnityEngine
             hitInfo = default;
             var d = direction.normalized;
             float best = float.MaxValue;
-            foreach (var c in Active<SphereCollider>().Where(c => c.enabled))
+            foreach (var c in Object.FindObjectsOfType<SphereCollider>().Where(c => c.enabled))
             {
                 Vector3 p = c.worldCenter, h = halfExtents + Vector3.one * c.worldRadius;
                 float[] o = { center.x - p.x, center.y - p.y, center.z - p.z }, dir = { d.x, d.y, d.z }, half = { h.x, h.y, h.z };
