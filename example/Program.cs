@@ -19,15 +19,16 @@ public static class Program
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#")) continue;
-            var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (!Hold(words, out float seconds))
-            {
-                Console.WriteLine("Cannot read: " + line);
-                continue;
-            }
-            Engine.Run(seconds);
-            Console.WriteLine(Status());
+            Console.WriteLine(Play(line) ? Status() : "Cannot read: " + line);
         }
+    }
+
+    /// <summary>Holds what the line names for the seconds it starts with; false for a line that cannot be read.</summary>
+    public static bool Play(string line)
+    {
+        if (!Hold(line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries), out float seconds)) return false;
+        Engine.Run(seconds);
+        return true;
     }
 
     static bool Hold(string[] words, out float seconds)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -34,18 +33,9 @@ static class Game
         return player;
     }
 
-    /// <summary>Holds the keys and axes named, as in an input line of the example, for that long.</summary>
-    public static void Play(float seconds, string held = "")
-    {
-        Engine.ReleaseAll();
-        foreach (var word in held.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-        {
-            var parts = word.Split('=');
-            if (parts.Length == 2) Engine.SetAxis(parts[0], float.Parse(parts[1], CultureInfo.InvariantCulture));
-            else Engine.SetKey(Enum.Parse<KeyCode>(word), true);
-        }
-        Engine.Run(seconds);
-    }
+    /// <summary>Holds the keys and axes named, through the example's own input line, for that long.</summary>
+    public static void Play(float seconds, string held = "") =>
+        Assert.True(Program.Play(FormattableString.Invariant($"{seconds} {held}")));
 
     public static void Press(KeyCode key, int times = 1)
     {
