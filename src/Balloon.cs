@@ -119,8 +119,8 @@ public class Balloon : HittableBehaviour
 	/// </summary>
 	private float GetAnchorDistances()
 	{
-		var a1 = transform.TransformVector(joint.anchor);
-		var a2 = joint.connectedBody.transform.TransformVector(joint.connectedAnchor);
+		var a1 = transform.TransformPoint(joint.anchor);
+		var a2 = joint.connectedBody.transform.TransformPoint(joint.connectedAnchor);
 		return Vector3.Distance(a1, a2);
 	}
 	

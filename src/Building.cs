@@ -76,7 +76,7 @@ public class Building : HittableBehaviour {
 		lastHitTime = Time.time;
 		if(hitType == HittableBehaviour.HitType.PLAYER_LASER || hitType == HittableBehaviour.HitType.ENEMY_LASER)
 		{
-			var replacement = ShowReplacement();
+			var replacement = shownReplacement ? this.replacement : ShowReplacement();
 			ApplyDestroyForceToReplacement(replacement, 20);
 			Destroy(gameObject);
 		}

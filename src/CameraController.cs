@@ -42,13 +42,12 @@ public class CameraController : MonoBehaviour
 	Vector3 followPosition{
 		get{
 			Vector3 res = Vector3.zero;
+			int count = 0;
 			foreach(Transform t in follow){
-				if(t!=null)res += t.position;
+				if(t!=null){res += t.position; count++;}
 			}
-			// This divides by the full list count, null entries included, so a destroyed target
-			// pulls the average toward the world origin. An empty list divides zero by zero and
-			// gives NaN.
-			return res / follow.Count;
+			// Destroyed targets are left out of the average. With none left it is the origin.
+			return res / Mathf.Max(1, count);
 		}
 	}
 	

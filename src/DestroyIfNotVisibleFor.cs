@@ -10,12 +10,13 @@ public class DestroyIfNotVisibleFor : MonoBehaviour
     void Awake()
     {
         meshRend = GetComponentInChildren<MeshRenderer>();
+        lastNotVisibleStart = Time.time;
     }
 
     void Update ()
     {
         // The timer starts when the mesh turns invisible. An object never seen since spawning
-        // counts from time 0, so it can be destroyed on its first check.
+        // counts from its spawn.
         if(!meshRend.isVisible && lastVisible)
             lastNotVisibleStart = Time.time;
         lastVisible = meshRend.isVisible;

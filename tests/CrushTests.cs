@@ -51,6 +51,16 @@ public class CrushTests
         Assert.True(building == null);
         Assert.True(Heard("wybuch_zawalenie"));
         Assert.All(GameObject.Find("Rubble(Clone)").GetComponentsInChildren<DestroyAfter>(), d => Assert.True(d.enabled));
+        var damaged = Place(BuildingPrefab, player.bottomPosition + new Vector3(0, 0, -6)).GetComponent<Building>();
+        Play(0.3f, "Space");
+        Play(0.6f, "Space Vertical=-1");
+        Assert.All(damaged.GetComponentsInChildren<Renderer>(), r => Assert.False(r.enabled));
+        int rubble = Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)");
+        Play(1.1f);
+        damaged.Hit(HittableBehaviour.HitType.PLAYER_LASER);
+        Play(0.02f);
+        Assert.True(damaged == null);
+        Assert.Equal(rubble, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)"));
         var balloons = Balloons(player);
         Same(player.compressor.powerupColor, Gauge(balloons[2]));
         Same(Color.white, Gauge(balloons[3]));

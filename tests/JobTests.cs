@@ -64,6 +64,9 @@ public class JobTests
         Play(1, "Space");
         Assert.All(balloons.Skip(1), b => Assert.InRange(Air(b), 0.9f, 1));
         Assert.True(tip.transform.position.y > height + 3);
+        Assert.All(balloons, b => Assert.True(b.CanAffectForce()));
+        balloons[2].transform.position += Vector3.up * 5;
+        Assert.False(balloons[2].CanAffectForce());
         Play(0.1f);
         Assert.True(Air(tip) < Air(balloons[1]));
         Play(1);

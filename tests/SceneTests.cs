@@ -14,6 +14,11 @@ public class SceneTests
         Play(2);
         var offset = Quaternion.AngleAxis(CameraController.get.angleX, Vector3.right) * (-Vector3.forward * CameraController.get.distance);
         Assert.True(Vector3.Distance(camera.position, player.compressor.lastBalloon.transform.position + offset) < 0.1f);
+        var gone = Place(TreePrefab, new Vector3(0, 0, 30));
+        CameraController.get.follow.Add(gone.transform);
+        Object.Destroy(gone);
+        Play(2);
+        Assert.True(Vector3.Distance(camera.position, player.compressor.lastBalloon.transform.position + offset) < 0.1f);
 
         ClearCity();
         var building = Place(BuildingPrefab, player.bottomPosition + new Vector3(0, 0, 12));
@@ -58,10 +63,11 @@ public class SceneTests
         Assert.True(unseen == null && seen != null);
         seen.transform.position = new Vector3(0, 0, -40);
         seen.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        var late = Place(HumanPrefab, new Vector3(0, 0, -40));
         Play(4.5f);
-        Assert.True(seen != null);
+        Assert.True(seen != null && late != null);
         Play(0.6f);
-        Assert.True(seen == null);
+        Assert.True(seen == null && late == null);
     }
 
     [Fact]

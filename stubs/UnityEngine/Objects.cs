@@ -172,7 +172,7 @@ namespace UnityEngine
             var local = localRotation * Vector3.Scale(localScale, v);
             return parent == null ? local : parent.TransformVector(local);
         }
-        internal Vector3 TransformPoint(Vector3 p) => TransformVector(p) + position;
+        public Vector3 TransformPoint(Vector3 p) => TransformVector(p) + position;
         internal Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = Quaternion.Inverse(rotation) * (p - position);
