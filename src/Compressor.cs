@@ -126,12 +126,15 @@ public class Compressor : MonoBehaviour
 
 	public bool dead { get; private set; }
 	/// <summary>
-	/// Destroys this component at once; any still-running laser coroutine stops at its next check
-	/// through the dead flag.
+	/// Destroys this component, which ends a running laser coroutine, so the laser is switched off
+	/// here.
 	/// </summary>
 	public void Dead(Balloon byBalloon)
 	{
 		dead = true;
+		laserParticleSystem.gameObject.SetActive(false);
+		laserFire.gameObject.SetActive(false);
+		laserGoingOn = false;
 		if(GetComponent<Player>() != null)
 			FindObjectOfType<Spawner>().StopSpawning();
 		Destroy(this);

@@ -22,7 +22,7 @@ public class Human : HittableBehaviour {
 
 	private void UpdateMove()
 	{
-		if(Player.get == null || Player.get.compressor == null)
+		if(dead || Player.get == null || Player.get.compressor == null)
 			return;
 
 		// Points away from the player's bottom position, flattened to horizontal, so people flee.
@@ -60,6 +60,8 @@ public class Human : HittableBehaviour {
 	
 	public override void Hit(HittableBehaviour.HitType hitType)
 	{
+		if (dead)
+			return;
 		Die();
 	}
 	

@@ -92,6 +92,7 @@ public class Tank : HittableBehaviour {
     }
 
     public override void Hit(HitType hitType) {
+        if (dead) return;
         Die();
     }
 
