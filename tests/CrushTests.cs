@@ -36,11 +36,12 @@ public class CrushTests
     [Fact]
     public void AFastCompressingChainBreaksABuildingOverThreeHitsASecondApart()
     {
+        int Rubble() => Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)");
         var player = Started();
         var building = Place(BuildingPrefab, new Vector3(0, 0, -6)).GetComponent<Building>();
         Play(0.3f, "Space");
         Play(0.6f, "Space Vertical=-1");
-        Assert.Equal(1, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)"));
+        Assert.Equal(1, Rubble());
         Assert.All(building.GetComponentsInChildren<Renderer>(), r => Assert.False(r.enabled));
         Play(0.6f, "Space Vertical=1");
         Play(0.6f, "Space Vertical=-1");
@@ -55,12 +56,12 @@ public class CrushTests
         Play(0.3f, "Space");
         Play(0.6f, "Space Vertical=-1");
         Assert.All(damaged.GetComponentsInChildren<Renderer>(), r => Assert.False(r.enabled));
-        int rubble = Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)");
+        int rubble = Rubble();
         Play(1.1f);
         damaged.Hit(HittableBehaviour.HitType.PLAYER_LASER);
         Play(0.02f);
         Assert.True(damaged == null);
-        Assert.Equal(rubble, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Rubble(Clone)"));
+        Assert.Equal(rubble, Rubble());
         var balloons = Balloons(player);
         Same(player.compressor.powerupColor, Gauge(balloons[2]));
         Same(Color.white, Gauge(balloons[3]));
