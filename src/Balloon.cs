@@ -21,7 +21,7 @@ public class Balloon : HittableBehaviour
     private float airPercentage;
     private ConfigurableJoint joint;
     private Vector3 jointBaseAnchor;
-    private float jointsCoolDistance;
+    private float jointRestDistance;
     
     private int hp = MAX_HP;
     private Renderer rend;
@@ -29,28 +29,28 @@ public class Balloon : HittableBehaviour
 	private const float MIN_SPEED_TO_HIT_OTHER = 8f;
 	/// <summary>
 	/// Ignored until a compressor is assigned. Only the faster of the two colliding balloons
-	/// scores, and the enemy's one-second cooldown stops repeat scoring.
+	/// scores, and the other chain's one-second cooldown stops repeat scoring.
 	/// </summary>
 	private void OnCollisionEnter(Collision col)
 	{
 		if(compressor == null)
 			return;
-		var enemy = col.gameObject.GetComponentInParent<Balloon>();
-		if(enemy != null)
+		var otherBalloon = col.gameObject.GetComponentInParent<Balloon>();
+		if(otherBalloon != null)
 		{
 			if(col.relativeVelocity.magnitude < MIN_SPEED_TO_HIT_OTHER)
 				return;
-			if(body.velocity.magnitude > enemy.body.velocity.magnitude)
+			if(body.velocity.magnitude > otherBalloon.body.velocity.magnitude)
 			{
-				if(!enemy.compressor.CheckHitCooldown())
+				if(!otherBalloon.compressor.CheckHitCooldown())
 					return;
 					
 				var player = compressor.GetComponentInParent<Player>();
 				if(player != null)
 					player.GotPointsFromEnemy();
-				var enemyy = compressor.GetComponentInParent<Enemy>();
-				if(enemyy != null)
-					enemyy.GotPoints();
+				var enemy = compressor.GetComponentInParent<Enemy>();
+				if(enemy != null)
+					enemy.GotPoints();
 			}
 		}
 	}
@@ -131,7 +131,7 @@ public class Balloon : HittableBehaviour
 		{
 			// The current anchor distance is stored as the resting length that CanAffectForce
 			// compares against.
-			jointsCoolDistance = GetAnchorDistances();
+			jointRestDistance = GetAnchorDistances();
 		}
 		foreach (var nextBalloon in nextBalloons)
 		{
@@ -140,12 +140,12 @@ public class Balloon : HittableBehaviour
 	}
 
 	void FixedUpdate(){
-		UpdateFlatterEffect();
+		UpdateFlattenEffect();
 		
 		if(!lastBalloon)
 		{
-			var fg = (1 - airPercentage) * compressor.fakeGravityWhenUnPumped;
-			body.AddForce(Vector3.down * fg);
+			var fakeGravity = (1 - airPercentage) * compressor.fakeGravityWhenUnPumped;
+			body.AddForce(Vector3.down * fakeGravity);
 		}
 	}
 	
@@ -153,7 +153,7 @@ public class Balloon : HittableBehaviour
 	/// The root keeps its shape. Other balloons squash along local x with air, never below 10% so
 	/// the scale never reaches zero.
 	/// </summary>
-	private void UpdateFlatterEffect()
+	private void UpdateFlattenEffect()
 	{
 		if(depth == 0) 
 			return;
@@ -169,7 +169,7 @@ public class Balloon : HittableBehaviour
 	public bool CanAffectForce()
 	{
 		if(joint != null)
-		if(Mathf.Abs(GetAnchorDistances() - jointsCoolDistance) > 3)
+		if(Mathf.Abs(GetAnchorDistances() - jointRestDistance) > 3)
 		{
 			return false;
 		}
@@ -182,8 +182,7 @@ public class Balloon : HittableBehaviour
 	/// </summary>
 	public void UpdateForce()
 	{
-		var canAffectForce = CanAffectForce();
-		if(canAffectForce)
+		if(CanAffectForce())
 		{
 			body.AddForce(
 				airPercentage * compressor.pumpingForce 
@@ -300,7 +299,7 @@ public class Balloon : HittableBehaviour
     {
 	    // With depth 5 on a chain whose last depth is 10, this balloon lights up once percentage
 	    // passes 0.5.
-	    var dPercentage = ((float) depth / (float)compressor.lastBalloon.depth);
+	    var dPercentage = ((float) depth / compressor.lastBalloon.depth);
 
 	    var index = rend.name == "HACK"? 1 : 0;
 	    if (rend.materials[index].name.Contains("AAAAAA"))
