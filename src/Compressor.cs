@@ -89,15 +89,15 @@ public class Compressor : MonoBehaviour
     {
     	if(dead)
     		return;
-	    var p = parent.nextBalloons[childIndex];
-	    var go = Instantiate(p.gameObject);
-	    go.transform.localScale = p.baseScale;
+	    var child = parent.nextBalloons[childIndex];
+	    var go = Instantiate(child.gameObject);
+	    go.transform.localScale = child.baseScale;
 	    Balloon newBalloon = go.GetComponent<Balloon>();
-	    newBalloon.transform.SetParent(p.transform.parent);
-	    newBalloon.nextBalloons = new [] { p };
+	    newBalloon.transform.SetParent(child.transform.parent);
+	    newBalloon.nextBalloons = new [] { child };
 	    newBalloon.ReconfigureChildrenJoints();
-	    var j = p.GetComponent<ConfigurableJoint>();
-	    j.connectedAnchor = p.nextBalloons[0].GetComponent<ConfigurableJoint>().connectedAnchor;
+	    var childJoint = child.GetComponent<ConfigurableJoint>();
+	    childJoint.connectedAnchor = child.nextBalloons[0].GetComponent<ConfigurableJoint>().connectedAnchor;
 	    parent.nextBalloons[childIndex] = newBalloon;
 	    parent.ReconfigureChildrenJoints();
 	    
