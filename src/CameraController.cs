@@ -115,15 +115,15 @@ public class CameraController : MonoBehaviour
 		rotTarget = Quaternion.AngleAxis(angleX, Vector3.right) * rotTarget;
 		rotTarget += followPosition;
 		
-		Quaternion antiRot = Quaternion.LookRotation(rotTarget-transform.position);
+		Quaternion lookRotation = Quaternion.LookRotation(rotTarget-transform.position);
 		
 		// Rolls the camera around its forward axis by the x gap in degrees, so a 2 unit sideways
 		// gap gives a 2 degree roll.
-		Quaternion rotten = Quaternion.AngleAxis(transform.position.x - rotTarget.x, transform.forward);
+		Quaternion roll = Quaternion.AngleAxis(transform.position.x - rotTarget.x, transform.forward);
 		
 		// Only part of the look-at rotation is applied. At 0.5 the camera turns halfway from its
 		// starting rotation toward the target.
-		transform.rotation = Quaternion.Lerp(baseRotation, antiRot*rotten, rotateToTargetPercentage);
+		transform.rotation = Quaternion.Lerp(baseRotation, lookRotation*roll, rotateToTargetPercentage);
 	}
 	
 	
