@@ -75,7 +75,6 @@ public class CitySpawner : MonoBehaviour {
 		// The centre sits generateForwardOfCamera units ahead, so the city builds in front of the
 		// target; only x and z matter.
 		var desiredGenerationPos = generateAround.position + generateAround.forward * generateForwardOfCamera;
-		var posv = new Vector2(desiredGenerationPos.x, desiredGenerationPos.z);
 		var centerIndex = PosToIndex(desiredGenerationPos);
 		var centerIndexVector = new Vector2(centerIndex.x, centerIndex.y);
 		indexesToCreate.Clear();
