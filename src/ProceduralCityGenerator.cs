@@ -44,7 +44,7 @@ public class ProceduralCityGenerator : MonoBehaviour {
         }
 	}
 
-    public GameObject Generate(Index index, float segmentsSize) {
+    public GameObject Generate(Index index, float segmentSize) {
         // generating roads
         GenerateRoadsTo(index);
         
@@ -75,13 +75,13 @@ public class ProceduralCityGenerator : MonoBehaviour {
 
         CityObject o;
         // Tiles nearer than firstGenerationLength to the origin prefer spawnOnStart content.
-        bool firstGeneration = (new Vector2(index.x, index.y)*segmentsSize).magnitude < firstGenerationLength;
+        bool firstGeneration = (new Vector2(index.x, index.y)*segmentSize).magnitude < firstGenerationLength;
         // Noise from 0 to 1 is scaled to the weight total, so tiles near each other tend to pick
         // the same prefab.
         o = PickCityObject(firstGeneration, perlinNoise*sumOfWeights);
 
         GameObject result = Instantiate(o.prefab);
-        FillCityWithObjects(firstGeneration, result, o, segmentsSize);
+        FillCityWithObjects(firstGeneration, result, o, segmentSize);
         return result;
     }
 
@@ -110,7 +110,7 @@ public class ProceduralCityGenerator : MonoBehaviour {
         for(int i=0;i<maxElementsPerObject;i++) {
             int tries = 0;
             CityElement element = null;
-            bool cannotFind = false;
+            bool found = false;
 
             if(firstGeneration) {
                 // Near the start the first spawnOnStart element is preferred if there is one.
@@ -133,29 +133,29 @@ public class ProceduralCityGenerator : MonoBehaviour {
                     );                    
                 }
 
-                bool ok = false;
+                bool tooClose = false;
 
                 if(min < max) {
                     foreach(var check in alreadySpawned) {
                         if(Vector3.Distance(element.pos, check.pos) < (element.minDistance + check.minDistance)) {
-                            ok = true;
+                            tooClose = true;
                             break;
                         }
                     }
                 }
                 else {
-                    ok = true;
+                    tooClose = true;
                 }
 
-                if(ok) {
+                if(tooClose) {
                     tries++;
                 }
                 else {
-                    cannotFind = true;
+                    found = true;
                     break;
                 }
             }
-            if(!cannotFind) {
+            if(!found) {
                 element = null;
             }
 
