@@ -43,10 +43,10 @@ public class Spawner : MonoBehaviour {
 
             if(s.spawned.Count >= s.maxSpawned) continue;
 
-            // The curve gives spawns per second; the 0.01 floor keeps 1/intervals finite, so at
+            // The curve gives spawns per second; the 0.01 floor keeps 1/spawnsPerSecond finite, so at
             // most one spawn per 100 s.
-            float intervals = Mathf.Max(0.01f, s.spawning.Evaluate(Time.time-startSpawningTime));
-            if (Time.time > s.lastSpawnTime + 1 / intervals) {
+            float spawnsPerSecond = Mathf.Max(0.01f, s.spawning.Evaluate(Time.time-startSpawningTime));
+            if (Time.time > s.lastSpawnTime + 1 / spawnsPerSecond) {
                 GameObject go = GameObject.Instantiate(s.objectPrefab);
                 float distance = UnityEngine.Random.Range(s.spawnDistanceFrom, s.spawnDistanceTo);
                 // Mixing a random point with spawnRandomOffset biases the side; the offset is
