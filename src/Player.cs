@@ -87,8 +87,7 @@ public class Player : MonoBehaviour {
             r.isKinematic = false;
         }
         compressor.lastBalloon.GetComponent<Rigidbody>().isKinematic = false;
-        var c = FindObjectOfType<CameraController>();
-        c.follow = new List<Transform> { compressor.lastBalloon.transform };                
+        FindObjectOfType<CameraController>().follow = new List<Transform> { compressor.lastBalloon.transform };
 
         Rigidbody rb = GameObject.Find("LOGO").AddComponent<Rigidbody>();
         rb.AddForce(Vector3.up * 200f, ForceMode.Impulse);
@@ -154,8 +153,7 @@ public class Player : MonoBehaviour {
 			}
             compressor.firstBalloonBody.velocity = new Vector3(vel.x, compressor.firstBalloonBody.velocity.y, vel.z);
         }
-        bool walking = Mathf.Abs(xAxis) > 0.25f || Mathf.Abs(yAxis) > 0.25f;
-        compressor.walking = walking;
+        compressor.walking = Mathf.Abs(xAxis) > 0.25f || Mathf.Abs(yAxis) > 0.25f;
 
         if (compressor.lastBalloon.CanAffectForce()) {
             xAxis = Input.GetAxis("Horizontal2");
@@ -194,7 +192,7 @@ public class Player : MonoBehaviour {
         // The powerState value indexes maxPointsPerPowerState, so that list needs an entry for
         // each of the three states.
         int maxPoints = maxPointsPerPowerState[(int)powerState];
-        laserPercentage = Mathf.Min(1f, points / (float)maxPoints);
+        laserPercentage = Mathf.Min(1f, points / maxPoints);
 
         compressor.firstBalloon.SetLaserPercentage(laserPercentage);
         if (laserPercentage >= 1.0f) {
