@@ -60,9 +60,9 @@ public class Building : HittableBehaviour {
 				AudioManager.get.PlaySound("wybuch_zawalenie");
 				player.GotPointsFromBuilding();
 				ApplyDestroyForceToReplacement(replacement, 20);
-				foreach (var anim in replacement.GetComponentsInChildren<DestroyAfter>())
+				foreach (var destroyAfter in replacement.GetComponentsInChildren<DestroyAfter>())
 				{
-					anim.enabled = true;
+					destroyAfter.enabled = true;
 				}
 				Destroy(gameObject);
 			}
