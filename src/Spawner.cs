@@ -43,8 +43,8 @@ public class Spawner : MonoBehaviour {
 
             if(s.spawned.Count >= s.maxSpawned) continue;
 
-            // The curve gives spawns per second; the 0.01 floor keeps 1/spawnsPerSecond finite, so at
-            // most one spawn per 100 s.
+            // The curve gives spawns per second; the 0.01 floor keeps 1/spawnsPerSecond finite, so
+            // at most one spawn per 100 s.
             float spawnsPerSecond = Mathf.Max(0.01f, s.spawning.Evaluate(Time.time-startSpawningTime));
             if (Time.time > s.lastSpawnTime + 1 / spawnsPerSecond) {
                 GameObject go = GameObject.Instantiate(s.objectPrefab);
